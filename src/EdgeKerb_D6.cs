@@ -54,10 +54,7 @@ namespace Subassembly
 				}
 				else
 				{
-					// When the DLL exists but the template does not, the constructor exits before
-					// InitializeMethods, so every method field stays null and each public call
-					// throws NullReferenceException.
-					return;
+					// When the DLL exists but the template does not, the existing DLL is used as it is.
 				}
 			}
 

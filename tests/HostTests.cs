@@ -47,12 +47,16 @@ namespace Subassembly.Tests
 		}
 
 		[Fact]
-		public void ProxyIsRebuiltOnlyWhenOlderThanTheTemplate()
+		public void ProxyIsKeptWithoutTemplateAndRebuiltOnlyWhenOlder()
 		{
 			string dir = Folder("Example.exe", "EdgeKerb_D6.dll", "ProxyDllTemplate.tpl");
 			Run(dir, out int exitCode);
 			string template = Path.Combine(dir, "ProxyDllTemplate.tpl");
 			string proxy = Path.Combine(dir, "1427c7b0831544e5a9f0cca6c5979109_Proxy.dll");
+			File.Delete(template);
+			Assert.Equal(Jobs, Run(dir, out exitCode));
+			Assert.Equal(0, exitCode);
+
 			DateTime built = File.GetLastWriteTime(proxy);
 			File.WriteAllText(template, "not C#");
 			File.SetLastWriteTime(proxy, built);
