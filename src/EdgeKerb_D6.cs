@@ -2,6 +2,7 @@ namespace Subassembly
 {
 	using System;
 	using System.IO;
+	using System.Linq;
 	using System.Reflection;
 	using System.Windows.Forms;
 	using System.CodeDom.Compiler;
@@ -98,8 +99,8 @@ namespace Subassembly
 		
 		private static void InitializeMethods(string dllFile)
 		{
-			// Any load, lookup or construction failure is swallowed, leaving the fields null;
-			// failures show up later as NullReferenceException from the public methods.
+			// Any load, lookup or construction failure is rethrown with its cause, so it surfaces
+			// as TypeInitializationException on first use of the class.
 			try
 			{
 				Assembly asm = Assembly.LoadFrom(dllFile);
@@ -114,8 +115,8 @@ namespace Subassembly
 				
 				//the current methods need to implement
 				_DrawMethod = type.GetMethod("Draw");
-				// GetMethod returns null for a name that is missing or overloaded, so the template
-				// must declare exactly one public method of each name.
+				// GetMethod returns null for a missing name and throws for an overloaded one, so the
+				// template must declare exactly one public method of each name.
 				_GetLogicalNamesMethod = type.GetMethod("GetLogicalNames");
 				_GetInputParametersMethod = 
 					type.GetMethod("GetInputParameters");
@@ -125,8 +126,9 @@ namespace Subassembly
 				//create an instance for the proxy class (user class)
 				_subassemblyProxy = Activator.CreateInstance(type);
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				throw new ApplicationException("Failed to load the proxy DLL " + dllFile + "!", ex);
 			}
 		}
 
@@ -150,8 +152,8 @@ namespace Subassembly
 				{
 					throw new ApplicationException
 						(
-						"Failed to compile assembly from source!" + 
-						cr.Errors.ToString()
+						"Failed to compile assembly from source!" + Environment.NewLine + 
+						string.Join(Environment.NewLine, cr.Errors.Cast<CompilerError>())
 						);
 				}
 			}
