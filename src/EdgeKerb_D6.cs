@@ -63,8 +63,7 @@ namespace Subassembly
 			if (isCompileNeeded)
 			{
 				// Code templates
-				string templateCode = File.ReadAllText(templateFile);
-				string proxyCode	= templateCode;
+				string proxyCode	= File.ReadAllText(templateFile);
 				proxyCode	= proxyCode.Replace("%SubassemblyClassName_Proxy%", 
 					"EdgeKerb_D6");
 				proxyCode	= proxyCode.Replace("%XamlFileName_Proxy%", 
